@@ -808,7 +808,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             var projectType = DataStore.GetSubClientTypeAsync().GetAsyncResult();
             var queryStringParams = new Dictionary<string, string> { { "ClientVersion", installDetails.Version }, { "SubClientType", projectType.ToString() }, { "DeviceID", deviceId } };
             var warrantyResponse2 = _restClient.GetResponse<List<WarrantyDto>>(url, header, queryStringParams, out var errorMessage);
-            return GetWarrantyFilter(warrantyResponse2); ;
+            var warranties = GetWarrantyFilter(warrantyResponse2);
+            // The exclusive entitlements go on the first record, where VerifyExclusiveWarrantyList reads them.
+            if (warranties.Count > 0) warranties[0].ExclusiveEntitlements = warrantyResponse2.ToExclusiveEntitlementDetails();
+            return warranties;
         }
 
         private bool VerifyWarrantyListCallRequired(

@@ -26,7 +26,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 // stay above its shorter prefix. For example, "PremiumPlus" placed after "Premium"
                 // would map to Premium.
                 ServerWarrantyName = "Basic",
-                ClientWarrantyName = EWarrantyStatus.Basic
+                ClientWarrantyName = EWarrantyStatus.BasicWarranty
 
             },
             new WarrantyMapping()
@@ -77,7 +77,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             new WarrantyMapping()
             {
                 ServerWarrantyName = "UnknownWarranty",
-                ClientWarrantyName = EWarrantyStatus.Unknown
+                ClientWarrantyName = EWarrantyStatus.UnknownWarranty
             }
         };
 
@@ -178,10 +178,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             return new WarrantyDetails()
             {
 
-                Status = !string.IsNullOrEmpty(entitlement.type) ? WarrantyMappingList.Where(s => entitlement.type.Contains(s.ServerWarrantyName, StringComparison.CurrentCultureIgnoreCase)).Select(c => c.ClientWarrantyName).FirstOrDefault() : EWarrantyStatus.Unknown,
+                Status = !string.IsNullOrEmpty(entitlement.type) ? WarrantyMappingList.Where(s => entitlement.type.Contains(s.ServerWarrantyName, StringComparison.CurrentCultureIgnoreCase)).Select(c => c.ClientWarrantyName).FirstOrDefault() : EWarrantyStatus.UnknownWarranty,
                 StartDate = !string.IsNullOrEmpty(entitlement.startDate) ? Convert.ToDateTime(entitlement.startDate) : DateTime.Now,
                 ExpiryDate = !string.IsNullOrEmpty(entitlement.endDate) ? Convert.ToDateTime(entitlement.endDate) : DateTime.Now,
-                DisplayName = !string.IsNullOrEmpty(entitlement.displayName) ? entitlement.displayName : EWarrantyStatus.Unknown.ToString(),
+                DisplayName = !string.IsNullOrEmpty(entitlement.displayName) ? entitlement.displayName : EWarrantyStatus.UnknownWarranty.ToString(),
                 SubscriptionEnabled = entitlement.subscriptionEnabled,
                 BUId = !string.IsNullOrEmpty(entitlement.buId) ? entitlement.buId : string.Empty,
                 RegionId = !string.IsNullOrEmpty(entitlement.regionId) ? entitlement.regionId : string.Empty,
