@@ -176,7 +176,7 @@ namespace Torritix.SupportAssist.Client.DomainModel
         /// <summary>
         /// The day the privacy protection offer started.
         /// </summary>
-        public static readonly DateTime TorritixPrivacyProtectOfferLaunchDate = new(2022, 6, 1);
+        public static readonly DateTime TorritixPrivacyProtectOfferLaunchDate = new(2018, 1, 15);
     }
 
     #endregion
