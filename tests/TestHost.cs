@@ -2,6 +2,9 @@ using System.Text.Json;
 using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Host;
+using Torritix.SupportAssist.Client.Plugin.Entitlements;
+using Torritix.SupportAssist.Client.SecurityHelper;
+using Torritix.SupportAssist.Client.Utilities;
 
 namespace Torritix.SupportAssist.Client.Tests
 {
@@ -50,5 +53,47 @@ namespace Torritix.SupportAssist.Client.Tests
             Assert.NotNull(plugin);
             return (agent, plugin);
         }
+
+        /// <summary>
+        /// Starts the warranty server stand-in at the URL of endPoints.json over a data file that
+        /// the test writes with WriteReplies.
+        /// </summary>
+        public static WarrantyServer.WarrantyServer StartServer(out string dataPath)
+        {
+            dataPath = Path.Combine(Path.GetTempPath(), $"warranty-{Guid.NewGuid():N}.json");
+            File.WriteAllText(dataPath, "{}");
+            string url = new EncryptionDecryption().DecryptString(WarrantyDependencyResolver.Configuration["WarrantyRestUrl"]!, TorritixServerAccessProvider.AccessProviderKey);
+            return new WarrantyServer.WarrantyServer(url, dataPath);
+        }
+
+        /// <summary>
+        /// Writes the server's data: a service tag to its reply, or to an error object.
+        /// </summary>
+        public static void WriteReplies(string dataPath, Dictionary<string, object> replies) =>
+            File.WriteAllText(dataPath, JsonSerializer.Serialize(replies));
+
+        public static List<WarrantyDto> Reply(string entitlementPresent, params Entitlement[] entitlements) => new()
+        {
+            new WarrantyDto
+            {
+                serviceTag = "7TRX4K2",
+                entitlementPresent = entitlementPresent,
+                entitlements = entitlements.ToList(),
+                exclusiveEntitlements = entitlements
+                    .Where(e => Enum.TryParse<EExclusiveEntitlementType>(e.serviceLevelCode, true, out _))
+                    .Select(e => new ExclusiveEntitlement { startDate = e.startDate, endDate = e.endDate, serviceLevelCode = e.serviceLevelCode, status = "Active" })
+                    .ToList()
+            }
+        };
+
+        public static Entitlement Entitlement(string type, DateTime start, DateTime end, string serviceLevelCode = "BSC") => new()
+        {
+            type = type,
+            startDate = start.ToString("s"),
+            endDate = end.ToString("s"),
+            displayName = type,
+            serviceLevelCode = serviceLevelCode,
+            statusDescription = "Active"
+        };
     }
 }
