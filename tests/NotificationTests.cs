@@ -8,17 +8,8 @@ namespace Torritix.SupportAssist.Client.Tests
     /// record's status or the list's exclusive entitlements.
     /// </summary>
     [Collection(PluginCollection.Name)]
-    public sealed class NotificationTests : IDisposable
+    public sealed class NotificationTests : ServerTests
     {
-        private static readonly DateTime Start = new(2025, 3, 10);
-        private static readonly DateTime End = new(2027, 3, 10);
-        private readonly WarrantyServer.WarrantyServer _server;
-        private readonly string _dataPath;
-
-        public NotificationTests() => _server = StartServer(out _dataPath);
-
-        public void Dispose() => _server.Dispose();
-
         [Fact]
         public async Task BasicWarrantyNowExpired_SendsThePremiumNoticeOnce()
         {
@@ -26,10 +17,10 @@ namespace Torritix.SupportAssist.Client.Tests
             var store = NewStore(basic, basic);
             store.EndOfLifeRemainingDays = 90;
             var (agent, plugin) = await StartAsync(store);
-            WriteReplies(_dataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Expired", Start, DateTime.Today.AddDays(-1))) });
+            WriteReplies(DataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Expired", Start, DateTime.Today.AddDays(-1))) });
 
             Assert.Equal(EWarrantyStatus.Expired, (await plugin.GetWarrantyAsync(true)).Status);
-            WriteReplies(_dataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End)) });
+            WriteReplies(DataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End)) });
             await plugin.GetWarrantyAsync(true);
 
             Assert.Equal(new[] { ENotificationName.TorritixPremiumPMN }, agent.NotificationManager.Sent);
@@ -43,7 +34,7 @@ namespace Torritix.SupportAssist.Client.Tests
         {
             var basic = Record(EWarrantyStatus.BasicWarranty, End, start: Start);
             var (agent, plugin) = await StartAsync(NewStore(basic, basic));
-            WriteReplies(_dataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End), Entitlement("Premium", Start, End.AddYears(1), serviceLevelCode)) });
+            WriteReplies(DataPath, new() { ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End), Entitlement("Premium", Start, End.AddYears(1), serviceLevelCode)) });
 
             await plugin.GetWarrantyAsync(true);
 
@@ -62,7 +53,7 @@ namespace Torritix.SupportAssist.Client.Tests
             store.IsUIConnected = true;
             var (agent, plugin) = await StartAsync(store);
             var expired = Entitlement("Expired", Start, DateTime.Today.AddDays(-1));
-            WriteReplies(_dataPath, new() { ["7TRX4K2"] = withNewDss ? Reply("true", expired, Entitlement("Premium", Start, End, "Dss")) : Reply("true", expired) });
+            WriteReplies(DataPath, new() { ["7TRX4K2"] = withNewDss ? Reply("true", expired, Entitlement("Premium", Start, End, "Dss")) : Reply("true", expired) });
 
             await plugin.GetWarrantyAsync(true);
 

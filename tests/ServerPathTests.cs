@@ -9,17 +9,11 @@ namespace Torritix.SupportAssist.Client.Tests
     /// stand-in.
     /// </summary>
     [Collection(PluginCollection.Name)]
-    public sealed class ServerPathTests : IDisposable
+    public sealed class ServerPathTests : ServerTests
     {
-        private static readonly DateTime Start = new(2025, 3, 10);
-        private static readonly DateTime End = new(2027, 3, 10);
-        private readonly WarrantyServer.WarrantyServer _server;
-        private readonly string _dataPath;
-
         public ServerPathTests()
         {
-            _server = StartServer(out _dataPath);
-            WriteReplies(_dataPath, new()
+            WriteReplies(DataPath, new()
             {
                 ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End), Entitlement("Premium", Start, End.AddYears(1), "Dss")),
                 ["5BQM9J3"] = Reply("true", Entitlement("Expired", Start.AddYears(-5), Start.AddYears(-2))),
@@ -27,8 +21,6 @@ namespace Torritix.SupportAssist.Client.Tests
                 ["NOENT12"] = Reply("false")
             });
         }
-
-        public void Dispose() => _server.Dispose();
 
         [Fact]
         public async Task WarrantyForce_FetchesMapsAndSavesTheRecordTheListAndTheCallTime()

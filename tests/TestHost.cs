@@ -55,18 +55,6 @@ namespace Torritix.SupportAssist.Client.Tests
         }
 
         /// <summary>
-        /// Starts the warranty server stand-in at the URL of endPoints.json over a data file that
-        /// the test writes with WriteReplies.
-        /// </summary>
-        public static WarrantyServer.WarrantyServer StartServer(out string dataPath)
-        {
-            dataPath = Path.Combine(Path.GetTempPath(), $"warranty-{Guid.NewGuid():N}.json");
-            File.WriteAllText(dataPath, "{}");
-            string url = new EncryptionDecryption().DecryptString(WarrantyDependencyResolver.Configuration["WarrantyRestUrl"]!, TorritixServerAccessProvider.AccessProviderKey);
-            return new WarrantyServer.WarrantyServer(url, dataPath);
-        }
-
-        /// <summary>
         /// Writes the server's data: a service tag to its reply, or to an error object.
         /// </summary>
         public static void WriteReplies(string dataPath, Dictionary<string, object> replies) =>
@@ -95,5 +83,25 @@ namespace Torritix.SupportAssist.Client.Tests
             serviceLevelCode = serviceLevelCode,
             statusDescription = "Active"
         };
+    }
+
+    /// <summary>
+    /// Runs the warranty server stand-in at the URL of endPoints.json for each test, over a data
+    /// file that the test writes with WriteReplies.
+    /// </summary>
+    public abstract class ServerTests : IDisposable
+    {
+        protected static readonly DateTime Start = new(2025, 3, 10);
+        protected static readonly DateTime End = new(2027, 3, 10);
+        protected readonly string DataPath = Path.Combine(Path.GetTempPath(), $"warranty-{Guid.NewGuid():N}.json");
+        private readonly WarrantyServer.WarrantyServer _server;
+
+        protected ServerTests()
+        {
+            string url = new EncryptionDecryption().DecryptString(WarrantyDependencyResolver.Configuration["WarrantyRestUrl"]!, TorritixServerAccessProvider.AccessProviderKey);
+            _server = new WarrantyServer.WarrantyServer(url, DataPath);
+        }
+
+        public void Dispose() => _server.Dispose();
     }
 }

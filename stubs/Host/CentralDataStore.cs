@@ -26,7 +26,7 @@ namespace Torritix.SupportAssist.Client.Host
 
     public class CentralDataStore(string path, Scheduler scheduler) : ICentralDataStore
     {
-        #region Private Members
+        #region Members
 
         public static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
 
