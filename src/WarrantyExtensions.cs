@@ -173,7 +173,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         {
             // Status uses a "contains" match in list order, unlike the exact match in ToWarranty.
             // For an exact name such as "ProSupportPlus", the earlier and longer entry wins. A
-            // missing date falls back to DateTime.Now, and other missing text becomes "Unknown" or
+            // missing date falls back to DateTime.Now, and other missing text becomes "UnknownWarranty" or
             // empty.
             return new WarrantyDetails()
             {
