@@ -252,8 +252,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 if (statusCode != "0")
                 {
                     // The status code is written onto the first cached entry only; with an empty
-                    // list it is dropped and only logged.
-                    var firstWarranty = response.FirstOrDefault();
+                    // or missing list it is dropped and only logged.
+                    var firstWarranty = response?.FirstOrDefault();
                     if (firstWarranty != null)
                         firstWarranty.StatusCode = statusCode;
                 }
@@ -905,9 +905,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
 
         private List<WarrantyDetails> GetWarrantyFilter(List<WarrantyDto> respose)
         {
-            // Only the first element's entitlementPresent flag is checked; an empty list makes
-            // respose[0] throw.
-            if (respose != null && respose[0] != null && respose[0].entitlementPresent == "true")
+            // Only the first element's entitlementPresent flag is checked; an empty list gives an
+            // empty result.
+            if (respose != null && respose.Count > 0 && respose[0] != null && respose[0].entitlementPresent == "true")
             {
                 _logger.Debug("Warranty Service executed successfully with ServiceTag : " + respose[0].serviceTag);
                 return respose.ToWarranty();
@@ -942,8 +942,17 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 using (var reader = new StreamReader(ex.Response.GetResponseStream()))
                 {
                     var message = reader.ReadToEnd();
-                    // The error body is parsed only to pick out 5003 or 5008 from a 500 reply.
-                    var response = JsonSerializer.Deserialize<ErrorResponse>(message);
+                    // The error body is parsed only to pick out 5003 or 5008 from a 500 reply; a
+                    // body that is not JSON carries no code.
+                    ErrorResponse response;
+                    try
+                    {
+                        response = JsonSerializer.Deserialize<ErrorResponse>(message);
+                    }
+                    catch (JsonException)
+                    {
+                        return statusCode;
+                    }
                     if (statusCodeMessage == HttpStatusCode.InternalServerError)
                     {
                         if (response.Code == "5003" || response.Code == "5008")

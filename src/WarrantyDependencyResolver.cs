@@ -19,7 +19,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         #region Private Members
 
         /// <summary>
-        /// Guards creation of the single resolver instance in GetInstance.
+        /// Guards creation of the single resolver instance in GetInstance and of its provider in
+        /// Register.
         /// </summary>
         private static readonly object _syncObject = new();
 
@@ -83,18 +84,21 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         {
             var serviceCollection = new ServiceCollection();
 
-            if (ServiceProvider == null)
+            lock (_syncObject)
             {
-                // The shared configuration is registered so that services receive the endpoint
-                // settings through injection.
-                serviceCollection.AddSingleton(Configuration);
-                serviceCollection.AddSingleton<IKeyCodeConverter, KeyCodeConverter>();
-                serviceCollection.AddSingleton<IPluginResolver, PluginResolver>();
-                serviceCollection.AddRestClient();
-                serviceCollection.AddSingleton<IWarrantyKeyProvider, WarrantyKeyProvider>();
-                serviceCollection.AddSingleton<IEncryptionDecryption, EncryptionDecryption>();
-                serviceCollection.AddSingleton<ICertificateUtility, CertificateUtility>();
-                ServiceProvider = serviceCollection.BuildServiceProvider();
+                if (ServiceProvider == null)
+                {
+                    // The shared configuration is registered so that services receive the endpoint
+                    // settings through injection.
+                    serviceCollection.AddSingleton(Configuration);
+                    serviceCollection.AddSingleton<IKeyCodeConverter, KeyCodeConverter>();
+                    serviceCollection.AddSingleton<IPluginResolver, PluginResolver>();
+                    serviceCollection.AddRestClient();
+                    serviceCollection.AddSingleton<IWarrantyKeyProvider, WarrantyKeyProvider>();
+                    serviceCollection.AddSingleton<IEncryptionDecryption, EncryptionDecryption>();
+                    serviceCollection.AddSingleton<ICertificateUtility, CertificateUtility>();
+                    ServiceProvider = serviceCollection.BuildServiceProvider();
+                }
             }
             return ServiceProvider;
         }

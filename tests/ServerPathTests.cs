@@ -18,7 +18,9 @@ namespace Torritix.SupportAssist.Client.Tests
                 ["7TRX4K2"] = Reply("true", Entitlement("Basic", Start, End), Entitlement("Premium", Start, End.AddYears(1), "Dss")),
                 ["5BQM9J3"] = Reply("true", Entitlement("Expired", Start.AddYears(-5), Start.AddYears(-2))),
                 ["ERR5003X"] = new { Code = "5003" },
-                ["NOENT12"] = Reply("false")
+                ["NOENT12"] = Reply("false"),
+                ["EMPTY000"] = Array.Empty<object>(),
+                ["DOWN503X"] = "Service Unavailable"
             });
         }
 
@@ -78,6 +80,11 @@ namespace Torritix.SupportAssist.Client.Tests
             store.Device.ServiceTag = "UNKNOWN1";
             agent.DataStore.Save(store);
             Assert.Null((await plugin.GetWarrantyAsync(true)).StatusCode);
+
+            // A plain-text error body carries no code.
+            store.Device.ServiceTag = "DOWN503X";
+            agent.DataStore.Save(store);
+            Assert.Equal(EWarrantyStatus.BasicWarranty, (await plugin.GetWarrantyAsync(true)).Status);
         }
 
         [Fact]
@@ -110,6 +117,13 @@ namespace Torritix.SupportAssist.Client.Tests
             Assert.Equal(2, (await plugin.GetWarrantyListAsync()).Count);
             Assert.Empty(await plugin.GetWarrantyListAsync(true));
             Assert.Equal(2, agent.DataStore.Load().WarrantyList!.Count);
+
+            // An empty reply is no error: the call time stamp is saved.
+            store.Device.ServiceTag = "EMPTY000";
+            store.AppSettings.Clear();
+            agent.DataStore.Save(store);
+            Assert.Empty(await plugin.GetWarrantyListAsync(true));
+            Assert.True(agent.DataStore.Load().AppSettings.ContainsKey("WarrantyCallTimeStamp"));
         }
 
         [Fact]

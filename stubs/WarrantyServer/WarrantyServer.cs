@@ -8,7 +8,8 @@ namespace Torritix.SupportAssist.Client.WarrantyServer
 {
     /// <summary>
     /// The data file maps a service tag to its record: a JSON array, the reply served with 200,
-    /// or an object {"Code": "…"}, served as a 500 error.
+    /// an object {"Code": "…"}, served as a 500 error, or a string, served as a 503 plain-text
+    /// body as from a gateway.
     /// </summary>
     public sealed class WarrantyServer : IDisposable
     {
@@ -85,9 +86,12 @@ namespace Torritix.SupportAssist.Client.WarrantyServer
             {
                 return Error(404, "404");
             }
-            return record.ValueKind == JsonValueKind.Array
-                ? (200, record.GetRawText())
-                : Error(500, record.GetProperty("Code").GetString()!);
+            return record.ValueKind switch
+            {
+                JsonValueKind.Array => (200, record.GetRawText()),
+                JsonValueKind.String => (503, record.GetString()!),
+                _ => Error(500, record.GetProperty("Code").GetString()!)
+            };
         }
 
         private static (int, string) Error(int status, string code) =>
