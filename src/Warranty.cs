@@ -43,7 +43,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         private IWarrantyKeyProvider _warrantyKeyProvider;
         private IRestClient _restClient;
         private IPluginResolver _pluginResolver;
-        private ICertificateUtility CertificateUtility;
+        private ICertificateUtility _certificateUtility;
         private static readonly SemaphoreSlim _warrantyListLocker = new SemaphoreSlim(1, 1);
         private static readonly SemaphoreSlim _warrantyDetailsLocker = new SemaphoreSlim(1, 1);
         private readonly ILogger _logger = LogManager.GetLogger(typeof(Warranty));
@@ -143,7 +143,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                     // Without force, the server is called at most once per 24 hours from the
                     // stored call time stamp, and only when the cached record is stale, missing,
                     // unknown or past expiry.
-                    if (DidWarrantyChangeInLast24Hours(existingWarranty))
+                    if (IsWarrantyVerificationRequired(existingWarranty))
                     {
                         var warrantyLastCallTime = await DataStore.GetAppSettingsValueAsync(EAppSetting.WarrantyCallTimeStamp);
                         if (!string.IsNullOrWhiteSpace(warrantyLastCallTime))
@@ -224,8 +224,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 Dictionary<string, string> header = GetHeaderDetails();
                 var installDetails = DataStore.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                 var deviceId = DataStore.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().ServiceTag;
-                var projectType = DataStore.GetSubClientTypeAsync().GetAsyncResult();
-                var queryStringParams = new Dictionary<string, string> { { "ClientVersion", installDetails.Version }, { "SubClientType", projectType.ToString() }, { "DeviceID", deviceId } };
+                var subClientType = DataStore.GetSubClientTypeAsync().GetAsyncResult();
+                var queryStringParams = new Dictionary<string, string> { { "ClientVersion", installDetails.Version }, { "SubClientType", subClientType.ToString() }, { "DeviceID", deviceId } };
 
                 // A forced call, or an empty or missing cached list, goes to the server; otherwise
                 // the cached list is returned untouched.
@@ -352,20 +352,20 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 // Only an entry whose code equals the Dss name and whose description is "Active"
                 // counts; a null ServiceLevelCode or StatusDescription throws and the method
                 // returns null.
-                var warrantyFiltering = warrantylistValue?.FirstOrDefault(x => x.ServiceLevelCode.Equals(EExclusiveEntitlementType.Dss.ToString(), StringComparison.InvariantCultureIgnoreCase) && x.StatusDescription.Equals("Active", StringComparison.InvariantCultureIgnoreCase));
+                var activeDssWarranty = warrantylistValue?.FirstOrDefault(x => x.ServiceLevelCode.Equals(EExclusiveEntitlementType.Dss.ToString(), StringComparison.InvariantCultureIgnoreCase) && x.StatusDescription.Equals("Active", StringComparison.InvariantCultureIgnoreCase));
 
                 // An active DSS entry whose expiry has passed is treated as no subscription.
-                if (warrantyFiltering != null && warrantyFiltering.ExpiryDate >= DateTime.Now)
+                if (activeDssWarranty != null && activeDssWarranty.ExpiryDate >= DateTime.Now)
                 {
                     _logger.Info("System is entitled for Torritix Software Support.");
 
                     return new DssSubscription
                     {
-                        DisplayName = warrantyFiltering.DisplayName,
-                        ServiceLevelCode = warrantyFiltering.ServiceLevelCode,
-                        StartDate = warrantyFiltering.StartDate,
-                        EndDate = warrantyFiltering.ExpiryDate,
-                        Status = warrantyFiltering.Status.ToString()
+                        DisplayName = activeDssWarranty.DisplayName,
+                        ServiceLevelCode = activeDssWarranty.ServiceLevelCode,
+                        StartDate = activeDssWarranty.StartDate,
+                        EndDate = activeDssWarranty.ExpiryDate,
+                        Status = activeDssWarranty.Status.ToString()
                     };
                 }
             }
@@ -403,10 +403,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 {
                     if (warrantyDetails.Status == EWarrantyStatus.UnknownWarranty)
                         isTorritixPremiumServiceTileVisible = false;
-                    var testValue = DataStore.GetSystemEndOfLifeRemainingDaysAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                    var systemEndOfLifeRemainingDays = DataStore.GetSystemEndOfLifeRemainingDaysAsync().ConfigureAwait(false).GetAwaiter().GetResult();
                     // The tile needs at least 30 remaining end-of-life days; exactly 30 passes
                     // here, while the ProSupportPlus check below needs more than 30.
-                    if ((testValue - 30) >= 0)
+                    if ((systemEndOfLifeRemainingDays - 30) >= 0)
                         isTorritixPremiumServiceTileVisible = TorritixPremiumCheck(deviceModel, activeWarranty, expiredWarranty);
                 }
             }
@@ -425,9 +425,9 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             bool isTorritixPremiumServiceTileVisible = false;
             try
             {
-                var IsConsumerLob = HandlerUtilities.IsConsumerLob(deviceModel);
+                var isConsumerLob = HandlerUtilities.IsConsumerLob(deviceModel);
                 // Basic warranty qualifies only on consumer lines; Parts qualifies on any line.
-                if (((IsConsumerLob && warrantystatus == EWarrantyStatus.BasicWarranty) || warrantystatus == EWarrantyStatus.Parts))
+                if (((isConsumerLob && warrantystatus == EWarrantyStatus.BasicWarranty) || warrantystatus == EWarrantyStatus.Parts))
                 {
                     isTorritixPremiumServiceTileVisible = true;
                 }
@@ -435,7 +435,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 if (warrantystatus == EWarrantyStatus.None || warrantystatus == EWarrantyStatus.Orphan)
                 {
                     _logger.Info("Torritix premium upgrade text check");
-                    if ((IsConsumerLob && (expiredWarranty == EWarrantyStatus.BasicWarranty)) || (expiredWarranty == EWarrantyStatus.Parts || expiredWarranty == EWarrantyStatus.Expired))
+                    if ((isConsumerLob && (expiredWarranty == EWarrantyStatus.BasicWarranty)) || (expiredWarranty == EWarrantyStatus.Parts || expiredWarranty == EWarrantyStatus.Expired))
                     {
                         isTorritixPremiumServiceTileVisible = true;
                     }
@@ -463,19 +463,19 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             try
             {
                 var warrantyListData = warrantyList ?? await DataStore.GetWarrantyListAsync();
-                var isWarrantyValid = policyProcessor.GetFeatureStateAsync(
+                var isPrivacyProtectionFeatureEnabled = policyProcessor.GetFeatureStateAsync(
                         EFeatureName.TorritixPrivacyProtectionActionCenter,
                         ELaunchContext.Tray).ConfigureAwait(false).GetAwaiter().GetResult();
-                if (isWarrantyValid)
+                if (isPrivacyProtectionFeatureEnabled)
                 {
-                    var orderedList = warrantyListData?.OrderBy(x => x.StartDate).FirstOrDefault();
-                    if (orderedList == null)
+                    var earliestWarranty = warrantyListData?.OrderBy(x => x.StartDate).FirstOrDefault();
+                    if (earliestWarranty == null)
                     {
                         return false;
                     }
                     // Days are counted from the later of the earliest entitlement start and the
                     // offer launch date.
-                    var warrantyStartDate = orderedList.StartDate > ApplicationConstants.TorritixPrivacyProtectOfferLaunchDate ? orderedList.StartDate : ApplicationConstants.TorritixPrivacyProtectOfferLaunchDate;
+                    var warrantyStartDate = earliestWarranty.StartDate > ApplicationConstants.TorritixPrivacyProtectOfferLaunchDate ? earliestWarranty.StartDate : ApplicationConstants.TorritixPrivacyProtectOfferLaunchDate;
                     var activeDays = HandlerUtilities.CalculateEndDays(DateTime.Now, warrantyStartDate);
                     // The window is 8 x 365 = 2920 days less 30, so the tile shows while fewer
                     // than 2890 days have passed, e.g. 2890 days gives 0 and is still visible.
@@ -506,7 +506,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             var warranty = GetWarrantyDetailsBeforeExpiryAsync().ConfigureAwait(true).GetAwaiter().GetResult();
             try
             {
-                int NumberOfDaysOfExpiry = await DataStore.GetSystemEndOfLifeRemainingDaysAsync();
+                int systemEndOfLifeRemainingDays = await DataStore.GetSystemEndOfLifeRemainingDaysAsync();
                 var warrantyDetailsValue = warrantyDetails ?? await DataStore.GetWarrantyAsync();
                 if (warrantyDetailsValue != null)
                 {
@@ -518,7 +518,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                         if (warrantyDetailsValue.Status == EWarrantyStatus.UnknownWarranty)
                             isProSupportPlusUpgradeCheck = false;
                         // Needs strictly more than 30 end-of-life days; 31 passes, 30 does not.
-                        if ((NumberOfDaysOfExpiry - 30) > 0)
+                        if ((systemEndOfLifeRemainingDays - 30) > 0)
                             isProSupportPlusUpgradeCheck = IsProSupportPlusUpgradeCheck(deviceModel, activeWarranty, expiredWarranty);
                     }
                 }
@@ -539,16 +539,16 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             bool isProSupportPlusUpgradeCheck = false;
             try
             {
-                var IscommercialLob = HandlerUtilities.IsCommercailLob(deviceModel);
+                var isCommercialLob = HandlerUtilities.IsCommercailLob(deviceModel);
                 // Basic warranty counts only on commercial lines; ROEnterprise counts on any line.
-                if (((IscommercialLob && warrantystatus == EWarrantyStatus.BasicWarranty) || warrantystatus == EWarrantyStatus.ROEnterprise))
+                if (((isCommercialLob && warrantystatus == EWarrantyStatus.BasicWarranty) || warrantystatus == EWarrantyStatus.ROEnterprise))
                 {
                     isProSupportPlusUpgradeCheck = true;
                 }
                 if (warrantystatus == EWarrantyStatus.None || warrantystatus == EWarrantyStatus.Orphan)
                 {
                     _logger.Info("Pro support plus upgrade check");
-                    if ((IscommercialLob && (expiredWarranty == EWarrantyStatus.BasicWarranty)) || (expiredWarranty == EWarrantyStatus.ROEnterprise || expiredWarranty == EWarrantyStatus.LaborOnlyExpired))
+                    if ((isCommercialLob && (expiredWarranty == EWarrantyStatus.BasicWarranty)) || (expiredWarranty == EWarrantyStatus.ROEnterprise || expiredWarranty == EWarrantyStatus.LaborOnlyExpired))
                     {
                         isProSupportPlusUpgradeCheck = true;
                     }
@@ -587,10 +587,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
 
                 // This comparison is exact and case-sensitive, unlike the DSS match in
                 // GetActiveDSSSubscriptionAsync.
-                var warrantyCheckDssspecific = warrantyList?.FirstOrDefault(x => x.ServiceLevelCode == EExclusiveEntitlementType.Dss.ToString() && x.ExpiryDate >= DateTime.Now && x.StatusDescription.Equals("Active", StringComparison.CurrentCultureIgnoreCase));
+                var activeDssWarranty = warrantyList?.FirstOrDefault(x => x.ServiceLevelCode == EExclusiveEntitlementType.Dss.ToString() && x.ExpiryDate >= DateTime.Now && x.StatusDescription.Equals("Active", StringComparison.CurrentCultureIgnoreCase));
 
-                //Note :For all DSS tile Visibility calculation :WarrantyCheckDSSspecific (DSS Specific warranty) should be null 
-                if (isDSSFeatureEnabled && warrantyCheckDssspecific == null)
+                //Note :For all DSS tile Visibility calculation :activeDssWarranty (DSS Specific warranty) should be null 
+                if (isDSSFeatureEnabled && activeDssWarranty == null)
                 {
                     // systemEOL is Unix seconds; empty means no end-of-life date and skips the
                     // near-end-of-life branch.
@@ -599,7 +599,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                     //Check and rule-out the case where the EOL Date is DateTime.MinValue: 
                     if ((localEOLDate.Date != (DateTime.MinValue).Date) && DateTime.Now.Date > localEOLDate.Date.AddDays(-30)) 
                     {
-                        isDSSTileVisible = GetDSSTitleDetails(warrantyDetails, warrantyList);
+                        isDSSTileVisible = GetDSSTileDetails(warrantyDetails, warrantyList);
                     }
                     else
                     {
@@ -726,16 +726,16 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             {
                 // Only the AddInBasicHardwareCoverage entry active today is used; a null list
                 // throws and an empty CdmSubcription is returned.
-                var warrantyFiltering = DataStore.GetWarrantyListAsync().ConfigureAwait(false).GetAwaiter().GetResult().FirstOrDefault(x => x.ServiceLevelCode == EExclusiveEntitlementType.AddInBasicHardwareCoverage.ToString() && x.StartDate <= DateTime.Now && x.ExpiryDate >= DateTime.Now);
-                if (warrantyFiltering != null)
+                var cdmWarranty = DataStore.GetWarrantyListAsync().ConfigureAwait(false).GetAwaiter().GetResult().FirstOrDefault(x => x.ServiceLevelCode == EExclusiveEntitlementType.AddInBasicHardwareCoverage.ToString() && x.StartDate <= DateTime.Now && x.ExpiryDate >= DateTime.Now);
+                if (cdmWarranty != null)
                 {
                     // A DateTime's ToString is never empty, so these checks always take the stored
                     // dates.
-                    cdmDetails.StartDate = !string.IsNullOrEmpty(warrantyFiltering.StartDate.ToString()) ? warrantyFiltering.StartDate : DateTime.MinValue;
-                    cdmDetails.EndDate = !string.IsNullOrEmpty(warrantyFiltering.ExpiryDate.ToString()) ? warrantyFiltering.ExpiryDate : DateTime.MinValue;
-                    cdmDetails.ServiceLevelCode = warrantyFiltering.ServiceLevelCode;
-                    cdmDetails.DisplayName = warrantyFiltering.DisplayName;
-                    cdmDetails.Status = warrantyFiltering.Status.ToString();
+                    cdmDetails.StartDate = !string.IsNullOrEmpty(cdmWarranty.StartDate.ToString()) ? cdmWarranty.StartDate : DateTime.MinValue;
+                    cdmDetails.EndDate = !string.IsNullOrEmpty(cdmWarranty.ExpiryDate.ToString()) ? cdmWarranty.ExpiryDate : DateTime.MinValue;
+                    cdmDetails.ServiceLevelCode = cdmWarranty.ServiceLevelCode;
+                    cdmDetails.DisplayName = cdmWarranty.DisplayName;
+                    cdmDetails.Status = cdmWarranty.Status.ToString();
                 }
                 return cdmDetails;
             }
@@ -745,17 +745,17 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 return cdmDetails;
             }
         }
-        private bool GetDSSTitleDetails(WarrantyDetails warrantyDetails, List<WarrantyDetails> warrantyList)
+        private bool GetDSSTileDetails(WarrantyDetails warrantyDetails, List<WarrantyDetails> warrantyList)
         {
             bool isDSSTileVisible = false;
             try
             {
                 // The earliest start date across all entitlements is used as the base for the DSS
                 // window.
-                var fundedEndDate = warrantyList != null && warrantyList.Count > 0 ? warrantyList.OrderBy(e => Convert.ToDateTime(e.StartDate)).Select(s => Convert.ToDateTime(s.StartDate)).FirstOrDefault() : DateTime.MinValue;
+                var earliestStartDate = warrantyList != null && warrantyList.Count > 0 ? warrantyList.OrderBy(e => Convert.ToDateTime(e.StartDate)).Select(s => Convert.ToDateTime(s.StartDate)).FirstOrDefault() : DateTime.MinValue;
                 // The window is 2891 days from that earliest start; DSS shows inside it only when
                 // the hardware warranty has already expired.
-                if (fundedEndDate.Date != DateTime.MinValue.Date && (DateTime.Now.Date < fundedEndDate.Date.AddDays(2891)))
+                if (earliestStartDate.Date != DateTime.MinValue.Date && (DateTime.Now.Date < earliestStartDate.Date.AddDays(2891)))
                 {
                     if (warrantyDetails != null && warrantyDetails.ExpiryDate >= DateTime.Now)
                     {
@@ -780,7 +780,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         {
             // The configured URL must pass domain validation before any device data is read or
             // sent.
-            if (!CertificateUtility.ValidateDomain(_warrantyRestUrl))
+            if (!_certificateUtility.ValidateDomain(_warrantyRestUrl))
             {
                 _logger.Error("Invalid Domain for warranty");
                 return false;
@@ -805,12 +805,12 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             Dictionary<string, string> header = GetHeaderDetails();
             var installDetails = DataStore.GetInstallDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             var deviceId = DataStore.GetDeviceDetailsAsync().ConfigureAwait(false).GetAwaiter().GetResult().ServiceTag;
-            var projectType = DataStore.GetSubClientTypeAsync().GetAsyncResult();
-            var queryStringParams = new Dictionary<string, string> { { "ClientVersion", installDetails.Version }, { "SubClientType", projectType.ToString() }, { "DeviceID", deviceId } };
-            var warrantyResponse2 = _restClient.GetResponse<List<WarrantyDto>>(url, header, queryStringParams, out var errorMessage);
-            var warranties = GetWarrantyFilter(warrantyResponse2);
+            var subClientType = DataStore.GetSubClientTypeAsync().GetAsyncResult();
+            var queryStringParams = new Dictionary<string, string> { { "ClientVersion", installDetails.Version }, { "SubClientType", subClientType.ToString() }, { "DeviceID", deviceId } };
+            var warrantyResponse = _restClient.GetResponse<List<WarrantyDto>>(url, header, queryStringParams, out var errorMessage);
+            var warranties = GetWarrantyFilter(warrantyResponse);
             // The exclusive entitlements go on the first record, where VerifyExclusiveWarrantyList reads them.
-            if (warranties.Count > 0) warranties[0].ExclusiveEntitlements = warrantyResponse2.ToExclusiveEntitlementDetails();
+            if (warranties.Count > 0) warranties[0].ExclusiveEntitlements = warrantyResponse.ToExclusiveEntitlementDetails();
             return warranties;
         }
 
@@ -879,7 +879,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             return false;
         }
 
-        private static bool DidWarrantyChangeInLast24Hours(WarrantyDetails warrantyDetails)
+        private static bool IsWarrantyVerificationRequired(WarrantyDetails warrantyDetails)
         {
             bool isVerificationRequired = false;
             // Missing or unknown records always need a server check.
@@ -903,14 +903,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             return isVerificationRequired;
         }
 
-        private List<WarrantyDetails> GetWarrantyFilter(List<WarrantyDto> respose)
+        private List<WarrantyDetails> GetWarrantyFilter(List<WarrantyDto> response)
         {
             // Only the first element's entitlementPresent flag is checked; an empty list gives an
             // empty result.
-            if (respose != null && respose.Count > 0 && respose[0] != null && respose[0].entitlementPresent == "true")
+            if (response != null && response.Count > 0 && response[0] != null && response[0].entitlementPresent == "true")
             {
-                _logger.Debug("Warranty Service executed successfully with ServiceTag : " + respose[0].serviceTag);
-                return respose.ToWarranty();
+                _logger.Debug("Warranty Service executed successfully with ServiceTag : " + response[0].serviceTag);
+                return response.ToWarranty();
             }
             else
             {
@@ -934,10 +934,10 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         private static string SetWarrantyErrorStatus(WebException ex)
         {
             string statusCode = "0";
-            HttpStatusCode statusCodeMessage;
+            HttpStatusCode httpStatusCode;
             // A reply that is not an HttpWebResponse maps to NotImplemented and yields "0".
-            statusCodeMessage = ((ex.Response as HttpWebResponse)?.StatusCode) ?? HttpStatusCode.NotImplemented;
-            if (statusCodeMessage != HttpStatusCode.NotImplemented)
+            httpStatusCode = ((ex.Response as HttpWebResponse)?.StatusCode) ?? HttpStatusCode.NotImplemented;
+            if (httpStatusCode != HttpStatusCode.NotImplemented)
             {
                 using (var reader = new StreamReader(ex.Response.GetResponseStream()))
                 {
@@ -953,7 +953,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                     {
                         return statusCode;
                     }
-                    if (statusCodeMessage == HttpStatusCode.InternalServerError)
+                    if (httpStatusCode == HttpStatusCode.InternalServerError)
                     {
                         if (response.Code == "5003" || response.Code == "5008")
                         {
@@ -1114,16 +1114,16 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             _logger.Info("Warranty Plugin Initialized");
             try
             {
-                var warrantyServiceCollection = WarrantyDependencyResolver.GetInstance().Register();
-                var converter = warrantyServiceCollection.GetService<IKeyCodeConverter>();
-                _restClient = warrantyServiceCollection.GetService<IRestClient>();
+                var warrantyServiceProvider = WarrantyDependencyResolver.GetInstance().Register();
+                var converter = warrantyServiceProvider.GetService<IKeyCodeConverter>();
+                _restClient = warrantyServiceProvider.GetService<IRestClient>();
 
-                _pluginResolver = warrantyServiceCollection.GetService<IPluginResolver>();
-                _warrantyKeyProvider = warrantyServiceCollection.GetService<IWarrantyKeyProvider>();
-                var encryptDecryptObj = warrantyServiceCollection.GetService<IEncryptionDecryption>();
-                _warrantyKeyProvider = warrantyServiceCollection.GetService<IWarrantyKeyProvider>();
-                CertificateUtility = warrantyServiceCollection.GetService<ICertificateUtility>();
-                var config = warrantyServiceCollection.GetServices<IConfigurationRoot>().FirstOrDefault();
+                _pluginResolver = warrantyServiceProvider.GetService<IPluginResolver>();
+                _warrantyKeyProvider = warrantyServiceProvider.GetService<IWarrantyKeyProvider>();
+                var encryptDecryptObj = warrantyServiceProvider.GetService<IEncryptionDecryption>();
+                _warrantyKeyProvider = warrantyServiceProvider.GetService<IWarrantyKeyProvider>();
+                _certificateUtility = warrantyServiceProvider.GetService<ICertificateUtility>();
+                var config = warrantyServiceProvider.GetServices<IConfigurationRoot>().FirstOrDefault();
                 // The service URL is stored encrypted in configuration and decrypted with the
                 // access provider key.
                 _warrantyRestUrl = encryptDecryptObj.DecryptString(config?["WarrantyRestUrl"],
