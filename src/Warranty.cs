@@ -8,7 +8,6 @@ using Torritix.SupportAssist.Client.Logger;
 using Torritix.SupportAssist.Client.SecurityHelper;
 using Torritix.SupportAssist.Client.ServiceRegistry;
 using Torritix.SupportAssist.Client.Utilities;
-using Torritix.SupportAssist.Client.Utilities.KeyCodeConverters;
 using Microsoft.Extensions.Configuration;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -396,8 +395,6 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 _logger.Debug("Warranty status" + warrantyDetails.Status.ToString());
                 var expiredWarranty = warrantyData?.Status;
                 _logger.Debug("Warranty Details BeforeExpiry" + expiredWarranty);
-                EWarrantyStatus? activeWarranty;
-                activeWarranty = warrantyDetails.Status;
                 // Expired and labor-only-expired records never show the premium tile.
                 if (warrantyDetails.Status != EWarrantyStatus.Expired && warrantyDetails.Status != EWarrantyStatus.LaborOnlyExpired)
                 {
@@ -407,7 +404,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                     // The tile needs at least 30 remaining end-of-life days; exactly 30 passes
                     // here, while the ProSupportPlus check below needs more than 30.
                     if ((systemEndOfLifeRemainingDays - 30) >= 0)
-                        isTorritixPremiumServiceTileVisible = TorritixPremiumCheck(deviceModel, activeWarranty, expiredWarranty);
+                        isTorritixPremiumServiceTileVisible = TorritixPremiumCheck(deviceModel, warrantyDetails.Status, expiredWarranty);
                 }
             }
             catch (Exception ex)
@@ -511,15 +508,13 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                 if (warrantyDetailsValue != null)
                 {
                     var expiredWarranty = warranty?.Status;
-                    EWarrantyStatus? activeWarranty;
-                    activeWarranty = warrantyDetailsValue.Status;
                     if (warrantyDetailsValue.Status != EWarrantyStatus.Expired && warrantyDetailsValue.Status != EWarrantyStatus.LaborOnlyExpired)
                     {
                         if (warrantyDetailsValue.Status == EWarrantyStatus.UnknownWarranty)
                             isProSupportPlusUpgradeCheck = false;
                         // Needs strictly more than 30 end-of-life days; 31 passes, 30 does not.
                         if ((systemEndOfLifeRemainingDays - 30) > 0)
-                            isProSupportPlusUpgradeCheck = IsProSupportPlusUpgradeCheck(deviceModel, activeWarranty, expiredWarranty);
+                            isProSupportPlusUpgradeCheck = IsProSupportPlusUpgradeCheck(deviceModel, warrantyDetailsValue.Status, expiredWarranty);
                     }
                 }
             }
@@ -752,7 +747,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             {
                 // The earliest start date across all entitlements is used as the base for the DSS
                 // window.
-                var earliestStartDate = warrantyList != null && warrantyList.Count > 0 ? warrantyList.OrderBy(e => Convert.ToDateTime(e.StartDate)).Select(s => Convert.ToDateTime(s.StartDate)).FirstOrDefault() : DateTime.MinValue;
+                var earliestStartDate = warrantyList != null && warrantyList.Count > 0 ? warrantyList.OrderBy(e => e.StartDate).Select(s => s.StartDate).FirstOrDefault() : DateTime.MinValue;
                 // The window is 2891 days from that earliest start; DSS shows inside it only when
                 // the hardware warranty has already expired.
                 if (earliestStartDate.Date != DateTime.MinValue.Date && (DateTime.Now.Date < earliestStartDate.Date.AddDays(2891)))
@@ -934,9 +929,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
         private static string SetWarrantyErrorStatus(WebException ex)
         {
             string statusCode = "0";
-            HttpStatusCode httpStatusCode;
             // A reply that is not an HttpWebResponse maps to NotImplemented and yields "0".
-            httpStatusCode = ((ex.Response as HttpWebResponse)?.StatusCode) ?? HttpStatusCode.NotImplemented;
+            HttpStatusCode httpStatusCode = ((ex.Response as HttpWebResponse)?.StatusCode) ?? HttpStatusCode.NotImplemented;
             if (httpStatusCode != HttpStatusCode.NotImplemented)
             {
                 using (var reader = new StreamReader(ex.Response.GetResponseStream()))
@@ -1115,13 +1109,11 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
             try
             {
                 var warrantyServiceProvider = WarrantyDependencyResolver.GetInstance().Register();
-                var converter = warrantyServiceProvider.GetService<IKeyCodeConverter>();
                 _restClient = warrantyServiceProvider.GetService<IRestClient>();
 
                 _pluginResolver = warrantyServiceProvider.GetService<IPluginResolver>();
                 _warrantyKeyProvider = warrantyServiceProvider.GetService<IWarrantyKeyProvider>();
                 var encryptDecryptObj = warrantyServiceProvider.GetService<IEncryptionDecryption>();
-                _warrantyKeyProvider = warrantyServiceProvider.GetService<IWarrantyKeyProvider>();
                 _certificateUtility = warrantyServiceProvider.GetService<ICertificateUtility>();
                 var config = warrantyServiceProvider.GetServices<IConfigurationRoot>().FirstOrDefault();
                 // The service URL is stored encrypted in configuration and decrypted with the
