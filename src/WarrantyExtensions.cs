@@ -137,13 +137,13 @@ namespace Torritix.SupportAssist.Client.Plugin.Entitlements
                         // Filters by an exact, case-insensitive name match, so only types listed
                         // in WarrantyMappingList produce a warranty. Unlisted types are dropped
                         // silently.
-                        var warrantyStatus = !string.IsNullOrEmpty(entitlement.type) ? WarrantyMappingList.Where(s => entitlement.type.ToLower().Equals(s.ServerWarrantyName.ToLower())).ToList() : new List<WarrantyMapping>();
+                        var matchingMappings = !string.IsNullOrEmpty(entitlement.type) ? WarrantyMappingList.Where(s => entitlement.type.ToLower().Equals(s.ServerWarrantyName.ToLower())).ToList() : new List<WarrantyMapping>();
 
                         _logger.Debug($"warranty status list is not null for entitlement : " + entitlement.type);
 
                         // Each matched entitlement adds one warranty; the status itself is
                         // resolved again in AddWarranty.
-                        if (warrantyStatus != null && warrantyStatus.Count > 0)
+                        if (matchingMappings != null && matchingMappings.Count > 0)
                             warranties.Add(AddWarranty(entitlement));
                     }
 
